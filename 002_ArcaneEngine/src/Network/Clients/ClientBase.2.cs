@@ -1,0 +1,150 @@
+using Arcane.Engine.Network.Sessions;
+
+namespace Arcane.Engine.Network.Clients
+{
+    /// <summary>
+    /// Provides a base class for all game clients.
+    /// </summary>
+    public abstract class ClientBase<pClientType, pSessionType> : ClientBase
+        , iClient<pClientType, pSessionType>
+        where pClientType : ClientBase<pClientType, pSessionType>
+        where pSessionType : iSession<pSessionType>
+    {
+        #region Variables
+
+        /// <summary>
+        /// Gets the session.
+        /// </summary>
+        public pSessionType Session { get; private set; }
+
+        #endregion
+        #region Events
+
+        private System.EventHandler<ClientEventArgs<pClientType>> _OnDispose;
+        /// <summary>
+        /// Occurs when the client gets disposed.
+        /// </summary>
+        public event System.EventHandler<ClientEventArgs<pClientType>> OnDispose
+        {
+            add
+            {
+                // Lock-free subscribe: CompareExchange swaps only if no other thread changed the
+                // delegate in between, otherwise the loop retries.
+                System.EventHandler<ClientEventArgs<pClientType>> handler = this._OnDispose;
+                System.EventHandler<ClientEventArgs<pClientType>> handler2;
+                do
+                {
+                    handler2 = handler;
+                    System.EventHandler<ClientEventArgs<pClientType>> handler3 = (System.EventHandler<ClientEventArgs<pClientType>>)System.Delegate.Combine(handler2, value);
+                    handler = System.Threading.Interlocked.CompareExchange(ref this._OnDispose, handler3, handler2);
+                }
+                while (handler != handler2);
+            }
+            remove
+            {
+                System.EventHandler<ClientEventArgs<pClientType>> handler = this._OnDispose;
+                System.EventHandler<ClientEventArgs<pClientType>> handler2;
+                do
+                {
+                    handler2 = handler;
+                    System.EventHandler<ClientEventArgs<pClientType>> handler3 = (System.EventHandler<ClientEventArgs<pClientType>>)System.Delegate.Remove(handler2, value);
+                    handler = System.Threading.Interlocked.CompareExchange<System.EventHandler<ClientEventArgs<pClientType>>>(ref this._OnDispose, handler3, handler2);
+                }
+                while (handler != handler2);
+            }
+        }
+
+        #endregion
+
+        /// <summary>
+        /// The same session goes to the base class and is also kept here with its concrete type.
+        /// </summary>
+        protected ClientBase(pSessionType Session)
+            :base(Session)
+        {
+            this.Session = Session;
+        }
+
+        /// <summary>
+        /// Invokes OnDispose.
+        /// </summary>
+        protected sealed override void InvokeOnDispose()
+        {
+            // Handlers are invoked once and then dropped, so a second call does nothing and
+            // disposed clients do not keep subscribers alive.
+            if (this._OnDispose != null)
+            {
+                // The cast yields null if the deriving class passes a type other than itself as
+                // pClientType.
+                ClientEventArgs<pClientType> e = new ClientEventArgs<pClientType>(this as pClientType);
+                this._OnDispose(this, e);
+                this._OnDispose = null;
+            }
+        }
+
+        /// <summary>
+        /// Used while disposing.
+        /// </summary>
+        protected override void DisposeInternal()
+        {
+            // Cleared before the base disposal runs.
+            this.Session = default(pSessionType);
+            base.DisposeInternal();
+        }
+    }
+
+    /// <summary>
+    /// ClientEventArgs is a class used as argument for client events.
+    /// </summary>
+    public class ClientEventArgs : System.EventArgs
+    {
+        #region Variables
+
+        /// <summary>
+        /// Gets the client.
+        /// </summary>
+        public iClient Client { get; private set; }
+
+        #endregion
+
+        /// <summary>
+        /// Initializes a new instance.
+        /// </summary>
+        public ClientEventArgs(iClient Client)
+        {
+            this.Client = Client;
+        }
+
+        ~ClientEventArgs()
+        {
+            this.Client = null;
+        }
+    }
+
+    /// <summary>
+    /// ClientEventArgs is a class used as argument for client events.
+    /// </summary>
+    public class ClientEventArgs<pClientType> : ClientEventArgs
+        where pClientType : iClient
+    {
+        #region Variables
+
+        /// <summary>
+        /// Gets the client.
+        /// </summary>
+        public new pClientType Client { get; private set; }
+
+        #endregion
+
+        /// <summary>
+        /// Initializes a new instance.
+        /// </summary>
+        public ClientEventArgs(pClientType Client)
+            : base(Client)
+        {
+            // Hides the base property. Both refer to the same client, but reading through
+            // ClientEventArgs gives only iClient.
+            this.Client = Client;
+        }
+    }
+}
