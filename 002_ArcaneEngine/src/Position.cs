@@ -1,4 +1,3 @@
-using Arcane.Engine.Game.Entities;
 
 /// <summary>A structure representing a 2D position with X, Y and orientation/rotation.</summary>
 public struct Position

@@ -5,6 +5,7 @@ using Arcane.Engine.Config;
 using Arcane.Engine.Network.Config;
 using Arcane.Engine.Tools;
 using Arcane.Zone.Config;
+using ZoneConfig = Arcane.Zone.Config.ZoneConfig;
 
 #endregion
 

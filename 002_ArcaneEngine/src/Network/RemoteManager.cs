@@ -89,16 +89,15 @@ namespace Arcane.Engine.Network
             ClearSession(args.Session);
         }
         /// <summary>
-        /// Runs on both close and dispose. The block is freed only once because of TryRemove, but
-        /// FreeID is called on each.
+        /// Runs on both close and dispose. The ID and the block are freed only once because of
+        /// TryRemove.
         /// </summary>
         private static void ClearSession(iSession Session)
         {
-            IDManager.FreeID(Session.SessionID);
-
             int Index;
             if (BufferIndexes.TryRemove(Session.SessionID, out Index))
             {
+                IDManager.FreeID(Session.SessionID);
                 BufferManager.FreeBlock(Index);
             }
         }

@@ -8,6 +8,7 @@ using System.Text;
 using Arcane.Engine.Data.Items;
 using Arcane.Engine.Data.Maps;
 using Arcane.Engine.IO;
+using Oblivion.Collections;
 
 namespace Arcane.Engine.Data.Characters {
     public static class CharacterDataProvider {

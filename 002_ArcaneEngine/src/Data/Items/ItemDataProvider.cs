@@ -131,7 +131,7 @@ namespace Arcane.Engine.Data.Items
                     if (!ItemInfosByID.TryAdd(ItemInfo.ID, ItemInfo))
                     {
                         warnings++;
-                        EngineLog.Write(EngineLogType.Warning, "Duplicate item id found. ID: {0}", ItemInfo.ID);
+                        EngineLog.Write(EngineLogType.Warnings, "Duplicate item id found. ID: {0}", ItemInfo.ID);
                         continue;
                     }
                     // An item whose ID was added but whose index collides stays reachable by ID
@@ -139,7 +139,7 @@ namespace Arcane.Engine.Data.Items
                     if (!ItemInfosByIndex.TryAdd(ItemInfo.Index, ItemInfo))
                     {
                         warnings++;
-                        EngineLog.Write(EngineLogType.Warning, "Duplicate item index found. ID: {0}", ItemInfo.Index);
+                        EngineLog.Write(EngineLogType.Warnings, "Duplicate item index found. ID: {0}", ItemInfo.Index);
                         continue;
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using Oblivion.Collections;
 
 namespace Arcane.Engine.Data.Maps
 {

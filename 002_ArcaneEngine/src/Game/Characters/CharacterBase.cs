@@ -9,7 +9,6 @@ using Arcane.Engine.Game.Accounts;
 using Arcane.Engine.Game.Maps;
 using Arcane.Engine.Network.Sessions;
 using Arcane.Engine.Network.Clients;
-using Arcane.Utility;
 
 namespace Arcane.Engine.Game.Characters
 {

@@ -4,6 +4,7 @@ using System.Data.SqlClient;
 using System.Threading;
 using Arcane.Engine.Network.Clients;
 using Arcane.Engine.Network.Sessions;
+using Oblivion.Collections;
 
 namespace Arcane.Engine.Game.Characters
 {
@@ -180,6 +181,7 @@ namespace Arcane.Engine.Game.Characters
             // already-known id never subscribes twice.
             if (CharactersByID.TryAdd(Character.ID, Character) && CharactersByName.TryAdd(Character.Name, Character) && CharactersBySlot.TryAdd(Character.Slot, Character))
             {
+                CharacterList.Add(Character);
                 Character.OnNameChanged += On_Character_NameChanged;   
             }
         }

@@ -7,6 +7,7 @@ using Arcane.Engine.Data.Characters;
 using Arcane.Engine.Game.Accounts;
 using Arcane.Engine.Network.Clients;
 using Arcane.Engine.Network.Sessions;
+using Oblivion.Collections;
 
 namespace Arcane.Engine.Game.Characters
 {
@@ -218,9 +219,7 @@ namespace Arcane.Engine.Game.Characters
 						Command.Parameters.Add(new SqlParameter("@pHP", (int)HP));
 						Command.Parameters.Add(new SqlParameter("@pSP", (int)SP));
 						Command.Parameters.Add(new SqlParameter("@pHPStones", (short)Class.DefaultCharacterInfo.HPStones));
-						// Passes HPStones, not SPStones, so the stored SP stone count equals the
-						// HP stone count.
-						Command.Parameters.Add(new SqlParameter("@pSPStones", (short)Class.DefaultCharacterInfo.HPStones));
+						Command.Parameters.Add(new SqlParameter("@pSPStones", (short)Class.DefaultCharacterInfo.SPStones));
 						Command.Parameters.Add(new SqlParameter("@pMoney", (long)Class.DefaultCharacterInfo.Money));
 						Command.Parameters.Add(new SqlParameter("@pIsMale", IsMale));
 						Command.Parameters.Add(new SqlParameter("@pHair", Hair.ID));

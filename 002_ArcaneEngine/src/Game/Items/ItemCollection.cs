@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Oblivion.Collections;
 
 namespace Arcane.Engine.Game.Items
 {

@@ -1,5 +1,3 @@
-using Arcane.Engine.Game.Entities;
-using Arcane.Engine.Services;
 using Oblivion.Collections;
 using System.Linq;
 
