@@ -86,7 +86,7 @@ namespace Arcane.Tests
     /// </summary>
     public sealed class EngineFixture
     {
-        public TestEngine Engine { get { return TestEngine.Instance; } }
+        public TestEngine Engine { get; } = TestEngine.Instance;
     }
 
     [CollectionDefinition("Engine")]
