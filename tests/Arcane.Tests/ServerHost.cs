@@ -21,14 +21,15 @@ namespace Arcane.Tests
         /// <param name="Exe">e.g. "Arcane.Auth.exe".</param>
         /// <param name="Service">The service name in the program's config.</param>
         /// <param name="WaitFor">The engine startup log line to wait for.</param>
-        public static ServerHost Start(string Folder, string Exe, string Service, string WaitFor = "Engine completly started.")
+        /// <param name="ServicesFile">The service stand-in's file for this start; null for the tests' own, with the service installed first.</param>
+        public static ServerHost Start(string Folder, string Exe, string Service, string WaitFor = "Engine completly started.", string ServicesFile = null)
         {
             TestEngine.Instance.ToString();
             var Host = new ServerHost { Directory = TestEngine.Root + Folder + "/bin/Debug/" };
             foreach (string Logs in new[] { "Engine", "Game", "Socket" })
                 if (System.IO.Directory.Exists(Host.Directory + Logs))
                     System.IO.Directory.Delete(Host.Directory + Logs, true);
-            if (!WinServiceManager.IsServiceInstalled(Service))
+            if (ServicesFile == null && !WinServiceManager.IsServiceInstalled(Service))
                 WinServiceManager.Install(Service, Service, Host.Directory + Exe);
             string Lock = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".lock");
             var Info = new ProcessStartInfo("mono-service", "--no-daemon -l:" + Lock + " -d:" + Host.Directory + " " + Exe)
@@ -39,6 +40,8 @@ namespace Arcane.Tests
                 RedirectStandardError = true,
             };
             Info.EnvironmentVariables["MONO_IOMAP"] = "all";
+            if (ServicesFile != null)
+                Info.EnvironmentVariables["ARCANE_SERVICES_FILE"] = ServicesFile;
             Host.Process = Process.Start(Info);
             Host.Process.OutputDataReceived += (s, e) => { };
             Host.Process.ErrorDataReceived += (s, e) => { };
@@ -78,6 +81,11 @@ namespace Arcane.Tests
                 Thread.Sleep(100);
             }
             return false;
+        }
+
+        public bool WaitForExit(int TimeoutMS)
+        {
+            return this.Process.WaitForExit(TimeoutMS);
         }
 
         public void Dispose()

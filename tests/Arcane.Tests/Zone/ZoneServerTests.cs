@@ -1,3 +1,5 @@
+using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -5,16 +7,28 @@ namespace Arcane.Tests.Zone
 {
     public class ZoneServerTests
     {
+        /// <summary>
+        /// The first start under mono-service installs the service, shows the result in a message
+        /// box and ends; the second runs the start steps in order up to the full start.
+        /// </summary>
         [Fact]
-        public void StartsUnderMonoServiceWithDataAndDatabase()
+        public void InstallsOnFirstStartAndStartsOnSecond()
         {
-            using (var Zone = ServerHost.Start("004_ArcaneZone", "Arcane.Zone.exe", "ArcaneZone"))
+            string Services = Path.GetTempFileName();
+            using (var Zone = ServerHost.Start("004_ArcaneZone", "Arcane.Zone.exe", "ArcaneZone", "Service upload success", Services))
             {
-                var Log = Zone.Log("Engine", "Startup");
-                Assert.Contains(Log, l => l.Contains("Database connections initialized successfully."));
-                Assert.Contains(Log, l => l.Contains("Loaded") && l.Contains("maps"));
-                Assert.Contains(Log, l => l.Contains("Loaded") && l.Contains("items"));
-                Assert.Contains(Log, l => l.Contains("Loaded") && l.Contains("classes"));
+                Process.Start("xdotool", "search --sync --onlyvisible --name ^Service.upload$ windowfocus --sync key Return").WaitForExit(30000);
+                Assert.True(Zone.WaitForExit(30000));
+                Assert.StartsWith("ArcaneZone\tArcane Zone Server\t", File.ReadAllText(Services));
+            }
+            using (var Zone = ServerHost.Start("004_ArcaneZone", "Arcane.Zone.exe", "ArcaneZone", ServicesFile: Services))
+            {
+                var Log = Zone.Log("Engine", "Startup").ToList();
+                string[] Steps = { "Windows service found.", "Initializing database connections...", "Database connections initialized successfully.",
+                    "Loading data...", "- Loaded", "Data loaded in", "Performing full start...", "Engine completly started." };
+                var Order = Steps.Select(Step => Log.FindIndex(l => l.Contains(Step))).ToList();
+                Assert.DoesNotContain(-1, Order);
+                Assert.Equal(Order.OrderBy(i => i), Order);
                 Assert.Empty(Zone.Log("Engine", "Exceptions").Where(l => l.Length > 0));
             }
         }
