@@ -1,13 +1,9 @@
 using System.Xml.Serialization;
 using Arcane.Auth.Config;
-using Arcane.Auth.Database;
-using Arcane.Auth.Database.Objects;
 using Arcane.Auth.Game.Worlds;
 using Arcane.Engine;
 using Arcane.Engine.Config;
-using Arcane.Engine.Database.Tables;
 using Arcane.Engine.Network.Config;
-using Arcane.Engine.Network.Listeners;
 using Arcane.Engine.Tools;
 
 namespace Arcane.Auth

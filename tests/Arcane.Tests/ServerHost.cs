@@ -43,6 +43,7 @@ namespace Arcane.Tests
             if (ServicesFile != null)
                 Info.EnvironmentVariables["ARCANE_SERVICES_FILE"] = ServicesFile;
             Host.Process = Process.Start(Info);
+            AppDomain.CurrentDomain.ProcessExit += (s, e) => Host.Dispose();
             Host.Process.OutputDataReceived += (s, e) => { };
             Host.Process.ErrorDataReceived += (s, e) => { };
             Host.Process.BeginOutputReadLine();

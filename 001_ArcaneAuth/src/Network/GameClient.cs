@@ -1,4 +1,3 @@
-using Arcane.Auth.Network.Security;
 using Arcane.Auth.Game.Authentication;
 using Arcane.Auth.Game.Worlds;
 using Arcane.Engine.Game.Accounts;

@@ -1,5 +1,4 @@
 using Arcane.Engine.Config;
-using Arcane.Engine.Database;
 using Arcane.Engine.Network;
 using Arcane.Engine.Network.Clients;
 using Arcane.Engine.Network.Packets;

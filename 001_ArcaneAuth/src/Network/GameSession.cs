@@ -1,10 +1,8 @@
-using Arcane.Auth.Accounts;
 using Arcane.Engine;
 using Arcane.Engine.Config;
 using Arcane.Engine.Network;
 using Arcane.Engine.Network.Packets;
 using Arcane.Engine.Network.Sessions;
-using Arcane.Engine.Security;
 
 namespace Arcane.Auth.Network
 {

@@ -1,5 +1,4 @@
 using Arcane.Auth.Network;
-using Arcane.Auth.Network.Handlers;
 using Arcane.Engine.Network.Clients;
 using Arcane.Engine.Network.Packets;
 

@@ -1,7 +1,5 @@
 using System;
 using Arcane.Auth.Network;
-using Arcane.Auth.Network.Handlers;
-using Arcane.Engine.Database.Tables;
 using Arcane.Engine.Game.Accounts;
 using Arcane.Engine.Network.Clients;
 using Arcane.Engine.Network.Packets;
@@ -30,10 +28,10 @@ namespace Arcane.Auth.Game.Authentication
                 return;
             }
 
-            //  Only 1 account named 'tester' will be returned.
+            //  The account is looked up by the nickname the client sent.
             iAccount Account;
-            if (!AccountManager.GetAccountByName("tester", out Account))
-                throw new InvalidOperationException("Can't find 'tester' account.");
+            if (!AccountManager.GetAccountByName(Nickname, out Account))
+                throw new InvalidOperationException(String.Format("Can't find account '{0}'.", Nickname));
 
             Account.IsOnline = true;
             Account.LastLogin = AuthEngine.Instance.CurrentTime.Time;

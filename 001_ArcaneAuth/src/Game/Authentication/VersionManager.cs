@@ -1,7 +1,5 @@
 using System;
-using Arcane.Auth.Game.Chat;
 using Arcane.Auth.Network;
-using Arcane.Auth.Network.Handlers;
 using Arcane.Engine.Network.Packets;
 
 namespace Arcane.Auth.Game.Authentication

@@ -4,8 +4,8 @@ using System.Collections.Generic;
 using Arcane.Auth.Game.Authentication;
 using Arcane.Auth.Game.Worlds;
 using Arcane.Auth.Network;
-using Arcane.Auth.Network.Handlers;
 using Arcane.Engine;
+using Arcane.Engine.Game;
 using Arcane.Engine.Game.Objects;
 using Arcane.Engine.Network.Helpers;
 using Arcane.Engine.Network.Packets;
@@ -38,7 +38,7 @@ namespace Arcane.Auth.Game.Transfers
                 {
                     TransferManager.AddObject(Transfer);
 
-                    using (WorldPacket Packet = new WorldPacket(Engine.Network.InternalOpCode.Auth.H2.ClientTransfer))
+                    using (WorldPacket Packet = new WorldPacket(Engine.Network.InternalOpCode.Auth.H2.GenerateClientTransfer))
                     {
                         Packet.WriteInt64(Client.Account.ID);
                         Packet.WriteString(Client.Session.RemoteIP.ToString(), 15);

@@ -4,7 +4,6 @@ using Arcane.Auth.Network;
 using Arcane.Engine.Game.Worlds;
 using Arcane.Engine.Network.Clients;
 using Arcane.Engine.Network.Config;
-using Arcane.Engine.Network.Listeners;
 using Arcane.Engine.Network.Packets;
 
 namespace Arcane.Auth.Game.Worlds

@@ -9,13 +9,10 @@ namespace Arcane.Auth.Game.Worlds
     using System.Linq;
     using Arcane.Auth.Network;
     using Arcane.Engine;
-    using Arcane.Engine.Config.Loaders;
-    using Arcane.Engine.Game.Resets;
     using Arcane.Engine.Game.Worlds;
     using Arcane.Engine.Network;
+    using Arcane.Engine.Network.Clients;
     using Arcane.Engine.Network.Config;
-    using Arcane.Engine.Network.Handlers;
-    using Arcane.Engine.Network.Listeners;
     using Arcane.Engine.Network.Packets;
 
     public static class WorldManager
@@ -110,8 +107,8 @@ namespace Arcane.Auth.Game.Worlds
 
             switch (World.Status)
             {
-                case WorldStatus.Online:
-                case WorldStatus.Full:
+                case WorldStatus.Low:
+                case WorldStatus.High:
                     {
                         if (!WorldTransferManager.GenerateTransfer(Client, World as World))
                             Engine.Network.Helpers.SH4Helpers.SendConnectError(Client, Engine.Game.GameConnectError.CouldNotConnect);
@@ -131,10 +128,10 @@ namespace Arcane.Auth.Game.Worlds
             }
         }
 
-        [WorldPacketHandler(Engine.Network.InternalOpCode.World.H1.ServerConnect)]
+        [WorldPacketHandler(Engine.Network.InternalOpCode.World.H1.Authenticate)]
         public static void On_WorldClient_Authenticate(WorldClient Client, iPacket Packet)
         {
-            using (WorldPacket Response = new WorldPacket(Engine.Network.InternalOpCode.Auth.H1.ServerConnect))
+            using (WorldPacket Response = new WorldPacket(Engine.Network.InternalOpCode.Auth.H1.AuthenticationResponse))
             {
                 lock (WorldManager.WorldList)
                 {
@@ -164,10 +161,10 @@ namespace Arcane.Auth.Game.Worlds
             }
 
             Client.World.IsReady = true;
-            Client.World.Status = WorldStatus.Online;
+            Client.World.Status = WorldStatus.Low;
         }
 
-        [WorldPacketHandler(Engine.Network.InternalOpCode.World.H1.WorldStatusChange)]
+        [WorldPacketHandler(Engine.Network.InternalOpCode.World.H1.UpdateWorldStatus)]
         public static void On_WorldClient_UpdateWorldStatus(WorldClient Client, iPacket Packet)
         {
             Byte WorldStatus;

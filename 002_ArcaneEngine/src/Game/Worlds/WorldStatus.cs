@@ -9,6 +9,10 @@ namespace Arcane.Engine.Game.Worlds
         Maintenance = 0x01,
         High        = 0x05,
         Low         = 0x06,
-        Medium      = 0x09
+        Medium      = 0x09,
+        Initializing = 0x02,
+        Loading     = 0x03,
+        Ready       = 0x04,
+        Hidden      = 0x07
     }
 }

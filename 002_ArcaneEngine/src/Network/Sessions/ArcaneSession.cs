@@ -2,7 +2,7 @@ using System;
 
 namespace Arcane.Engine.Network.Sessions
 {
-    public abstract class ArcaneSession<pSessionType> : SessionBase, iSession<pSessionType>, iSession
+    public abstract class ArcaneSession<pSessionType> : ArcaneSession, iSession<pSessionType>, iSession
         where pSessionType : ArcaneSession<pSessionType>
     {
         public event EventHandler<SessionCloseEventArgs<pSessionType>> OnClose;
