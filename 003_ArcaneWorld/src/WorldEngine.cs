@@ -3,6 +3,7 @@ using Arcane.Engine.Config;
 using Arcane.Engine.Network.Config;
 using Arcane.Engine.Tools;
 using Arcane.World.Config;
+using WorldConfig = Arcane.World.Config.WorldConfig;
 
 namespace Arcane.World
 {

@@ -9,13 +9,8 @@ using Arcane.Engine.Network.Packets;
 using Arcane.Engine.Network.Sessions;
 
 using Arcane.World.Network;
-using Arcane.World.Database;
 using Arcane.Engine.Network.Clients;
-using Arcane.Engine.Network.InternalOpCode.World;
-using Arcane.Engine.Struct.T;
-using Arcane.Engine.Network.Packets.Builders;
-using Arcane.Engine.Game.World;
-using Arcane.Engine.Network.Systems;
+using static Arcane.Engine.Network.InternalOpCode.World;
 
 namespace Arcane.World
 {
@@ -119,7 +114,7 @@ namespace Arcane.World
 
 			// Retries with a 1 ms pause for as long as the engine runs; Tries is only used for the
 			// log line.
-			while (!RemoteManager.Connect<AuthSession, ArcanePacketParser>(Address, Port, ref Session) && WorldEngine.Instance.IsRunning)
+			while (!RemoteManager.Connect<AuthSession, ArcanePacketParser>(Address, Port, out Session) && WorldEngine.Instance.IsRunning)
 			{
 				Tries++;
 
@@ -154,7 +149,7 @@ namespace Arcane.World
 
 			// Request authentication
 
-			using (AuthPacket Packet = new AuthPacket(H1.AuthenticationRequest))
+			using (AuthPacket Packet = new AuthPacket(H1.Authenticate))
 				AuthClient.Send(Packet);
 
 			// Wait until we are authenticated
@@ -181,13 +176,13 @@ namespace Arcane.World
 			// the world is still Offline.
 			GameClientManager.Instance.OnClientDisconnected += On_GameClientManager_ClientDisconnected;
 
-			// Set before the first load check, so the first connect is compared against Online.
-			Instance.Status = WorldStatus.Online;
+			// Set before the first load check, so the first connect is compared against Low.
+			Instance.Status = WorldStatus.Low;
 
 			//
 			// Send world started to our authentication server
 			//
-			using (AuthPacket Packet = new AuthPacket(H1.Started))
+			using (AuthPacket Packet = new AuthPacket(H1.ServerReady))
 				SendAuth(Packet);
 		}
 
@@ -225,18 +220,18 @@ namespace Arcane.World
 				// Load: LOW, NORMAL, FULL
 
 				if (Percentage <= 33.3)
-					CurrentStatus = WorldStatus.Online;
+					CurrentStatus = WorldStatus.Low;
 				else if (Percentage <= 66.6)
-					CurrentStatus = WorldStatus.Busy;
+					CurrentStatus = WorldStatus.Medium;
 				else
-					CurrentStatus = WorldStatus.Full;
+					CurrentStatus = WorldStatus.High;
 
 				// Only changes are sent, so repeated joins within one band produce no packets.
 				if (CurrentStatus != Instance.Status)
 				{
 					Instance.Status = CurrentStatus;
 
-					using (AuthPacket Packet = new AuthPacket(H1.StatusUpdate))
+					using (AuthPacket Packet = new AuthPacket(H1.UpdateWorldStatus))
 					{
 						// The status goes out as a single byte, so WorldStatus values must fit in
 						// 0-255.
@@ -271,7 +266,7 @@ namespace Arcane.World
 
 			// The world ID is only read when the server accepted us; a refusal carries just the
 			// boolean.
-			if (!Packet.ReadBool(out WasAuthenticated) || (WasAuthenticated && !Packet.ReadByte(ref worldID)))
+			if (!Packet.ReadBool(out WasAuthenticated) || (WasAuthenticated && !Packet.ReadByte(out worldID)))
 			{
 				GameLog.Write(GameLogType.Error, "Error reading authentication response packet.");
 				return;

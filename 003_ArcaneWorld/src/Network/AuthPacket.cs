@@ -1,4 +1,4 @@
-using Arcane.Engine.Network.InternalOpCode.World;
+using static Arcane.Engine.Network.InternalOpCode.World;
 using Arcane.Engine.Network.Packets;
 
 namespace Arcane.World.Network

@@ -1,4 +1,4 @@
-using Arcane.Engine.Network.InternalOpCode.Auth;
+using static Arcane.Engine.Network.InternalOpCode.Auth;
 using Arcane.Engine.Network.Packets;
 
 namespace Arcane.World.Network

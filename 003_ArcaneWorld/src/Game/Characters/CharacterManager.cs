@@ -45,6 +45,17 @@ namespace Arcane.World.Game.Characters
 
                 for (int i = 0; i < Client.Characters.Count; i++)
                 {
+                    Character Character = Client.Characters[i];
+                    Packet.WriteByte(Character.Slot);
+                    Packet.WriteInt32(Character.ID);
+                    Packet.WriteString(Character.Name, 20);
+                    Packet.WriteByte(Character.Level);
+                    Packet.WriteByte(Character.Class.ID);
+                    Packet.WriteBool(Character.IsMale);
+                    Packet.WriteByte(Character.Hair.ID);
+                    Packet.WriteByte(Character.HairColor.ID);
+                    Packet.WriteByte(Character.Face.ID);
+                    Packet.WriteString(Character.Map.FieldInfo.MapInfo.Index, 32);
                 }
                 
                 Client.Send(Packet);

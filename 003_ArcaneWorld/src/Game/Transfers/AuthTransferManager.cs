@@ -51,7 +51,7 @@ namespace Arcane.World.Game.Transfers
                 return;
             }
 
-            using (AuthPacket ResponsePacket = new AuthPacket(Arcane.Engine.Network.InternalOpCode.World.H2.GenerateClientTransferResult))
+            using (AuthPacket ResponsePacket = new AuthPacket(Arcane.Engine.Network.InternalOpCode.World.H2.ClientTransferResponse))
             {
                 ResponsePacket.WriteInt64(ID);
 
@@ -71,6 +71,7 @@ namespace Arcane.World.Game.Transfers
                     // and this add; the login server is then told false.
                     if (TransfersByAccountID.TryAdd(ID, Transfer))
                     {
+                        TransferManager.AddObject(Transfer);
                         ResponsePacket.WriteBool(true);
                     }
                     else

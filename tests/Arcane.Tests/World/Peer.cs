@@ -1,0 +1,93 @@
+using System;
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Arcane.Engine.Cryptography;
+using Arcane.Engine.Network;
+using Arcane.Engine.Network.Packets;
+using Arcane.Engine.Network.Sessions;
+using Xunit;
+
+namespace Arcane.Tests.World
+{
+    /// <summary>
+    /// The other end of one of the servers' connections, through the engine's internal session
+    /// (framing, AES both ways) and parser: the login server's end of a world's internal connection,
+    /// or a game client, which instead XORs what it sends, lined up with the Position the server
+    /// sends first.
+    /// </summary>
+    public sealed class Peer : InternalSession<Peer>
+    {
+        private readonly BlockingCollection<ArcanePacket> Packets = new BlockingCollection<ArcanePacket>();
+
+        private Peer Begin()
+        {
+            this.PacketParser.OnPacketReceived += (s, e) => this.Packets.Add((ArcanePacket)e.Packet);
+            this.Start();
+            return this;
+        }
+
+        public static Peer Client(ushort Port)
+        {
+            TestEngine.Instance.ToString();
+            Peer Peer;
+            Assert.True(RemoteManager.Connect<Peer, ArcanePacketParser>(IPAddress.Loopback, Port, out Peer), "Can't connect to port " + Port + ".");
+            Peer.PacketCrypto = null;
+            ushort Position = Peer.Begin().Next(PacketList.XorOperations, XorOperations.SetTablePosition).UInt16();
+            Peer.PacketCrypto = new XORCrypto { Position = Position, UseEncryption = true };
+            return Peer;
+        }
+
+        public static Peer Internal(TcpListener Listener)
+        {
+            var Accept = Listener.AcceptSocketAsync();
+            Assert.True(Accept.Wait(60000), "No server connected to the internal listener.");
+            var Peer = new Peer();
+            var Parser = new ArcanePacketParser();
+            Parser.Initialize(Peer);
+            Peer.Initialize(1, Accept.Result, Parser, new byte[16384], 0, 16384);
+            return Peer.Begin();
+        }
+
+        /// <summary>
+        /// The next packet with this opcode; packets with others before it are skipped.
+        /// </summary>
+        public ArcanePacket Next(byte Header, byte Type, int TimeoutMS = 10000)
+        {
+            ArcanePacket Packet;
+            while (this.Packets.TryTake(out Packet, TimeoutMS))
+                if (Packet.Header == Header && Packet.Type == Type)
+                    return Packet;
+            throw new TimeoutException(string.Format("No packet {0}/{1} received.", Header, Type));
+        }
+
+        public void Send(byte Header, byte Type, Action<ArcanePacket> Write)
+        {
+            using (var Packet = new ArcanePacket(Header, Type))
+            {
+                Write(Packet);
+                this.Send(Packet);
+            }
+        }
+
+        public bool WaitClosed(int TimeoutMS = 10000)
+        {
+            for (int i = 0; i < TimeoutMS / 50 && this.IsOpened; i++)
+                Thread.Sleep(50);
+            return !this.IsOpened;
+        }
+    }
+    /// <summary>
+    /// Reads of a received packet that fail the test when the packet is too short.
+    /// </summary>
+    public static class Read
+    {
+        public static byte Byte(this ArcanePacket Packet) { byte Value; Assert.True(Packet.ReadByte(out Value)); return Value; }
+        public static bool Bool(this ArcanePacket Packet) { bool Value; Assert.True(Packet.ReadBool(out Value)); return Value; }
+        public static ushort UInt16(this ArcanePacket Packet) { ushort Value; Assert.True(Packet.ReadUInt16(out Value)); return Value; }
+        public static int Int32(this ArcanePacket Packet) { int Value; Assert.True(Packet.ReadInt32(out Value)); return Value; }
+        public static long Int64(this ArcanePacket Packet) { long Value; Assert.True(Packet.ReadInt64(out Value)); return Value; }
+        public static string String(this ArcanePacket Packet, int Length) { string Value; Assert.True(Packet.ReadString(out Value, Length)); return Value; }
+    }
+}
