@@ -1,17 +1,13 @@
 using System;
-using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Net;
 using System.Threading;
 using Arcane.Auth.Game.Authentication;
-using Arcane.Engine.Cryptography;
 using Arcane.Engine.Game;
 using Arcane.Engine.Game.Accounts;
 using Arcane.Engine.Game.Worlds;
 using Arcane.Engine.Network;
 using Arcane.Engine.Network.Config;
 using Arcane.Engine.Network.Packets;
-using Arcane.Engine.Network.Sessions;
 using Arcane.Engine.Tools;
 using Xunit;
 using C = Arcane.Auth.Network.GameOpCode.Client.H3;
@@ -21,76 +17,6 @@ using A = Arcane.Engine.Network.InternalOpCode.Auth;
 
 namespace Arcane.Tests.Auth
 {
-    public sealed class ClientLink : ArcaneSession { }
-    public sealed class WorldLink : InternalSession<WorldLink> { }
-
-    /// <summary>
-    /// One end of a connection to the login server, through the engine's sessions and parser.
-    /// </summary>
-    public sealed class Peer : IDisposable
-    {
-        private readonly BlockingCollection<ArcanePacket> Inbox = new BlockingCollection<ArcanePacket>();
-        public iSession Session { get; private set; }
-
-        public static Peer Open<T>(ushort Port) where T : iSession, new()
-        {
-            T Session;
-            Assert.True(RemoteManager.Connect<T, ArcanePacketParser>(IPAddress.Loopback, Port, out Session));
-            var Peer = new Peer { Session = Session };
-            Session.PacketParser.OnPacketReceived += (s, e) => Peer.Inbox.Add((ArcanePacket)e.Packet);
-            Session.Start();
-            if (Session is ClientLink)
-            {
-                // A client encrypts from the XOR table position the server sends first.
-                ushort Position;
-                Assert.True(Peer.Receive(PacketList.XorOperations, XorOperations.SetTablePosition).ReadUInt16(out Position));
-                Session.PacketCrypto = new XORCrypto { Position = Position, UseEncryption = true };
-            }
-            return Peer;
-        }
-
-        public void Send(byte Header, byte Type, Action<ArcanePacket> Write = null)
-        {
-            using (var Packet = new ArcanePacket(Header, Type))
-            {
-                if (Write != null)
-                    Write(Packet);
-                this.Session.Send(Packet);
-            }
-        }
-
-        public ArcanePacket Receive(byte Header, byte Type, int TimeoutMS = 10000)
-        {
-            ArcanePacket Packet;
-            Assert.True(this.Inbox.TryTake(out Packet, TimeoutMS), "Nothing received.");
-            Assert.Equal(ArcanePacket.GetOpCode(Header, Type), Packet.OpCode);
-            return Packet;
-        }
-
-        public bool WaitClosed()
-        {
-            return Wait(() => !this.Session.IsOpened);
-        }
-
-        public static bool Wait(Func<bool> Condition)
-        {
-            var Watch = Stopwatch.StartNew();
-            while (!Condition())
-            {
-                if (Watch.ElapsedMilliseconds > 10000)
-                    return false;
-                Thread.Sleep(50);
-            }
-            return true;
-        }
-
-        public void Dispose()
-        {
-            this.Session.Close();
-            this.Session.Dispose();
-        }
-    }
-
     public sealed class AuthFixture : IDisposable
     {
         public readonly ServerConfig Config = SerializationHelper.LoadFile<ServerConfig>(TestEngine.Root + "Config/ServerConfig.xml");
@@ -120,7 +46,7 @@ namespace Arcane.Tests.Auth
 
         private Peer Client(bool Version = true)
         {
-            var Client = Peer.Open<ClientLink>(Config.AuthServer.Game.Port);
+            var Client = Peer.Client(Config.AuthServer.Game.Port);
             if (Version)
             {
                 Client.Send(3, (byte)C.Version, p => { p.WriteUInt16(VersionManager.ClientYear); p.WriteUInt16(VersionManager.ClientVersion); });
@@ -142,7 +68,7 @@ namespace Arcane.Tests.Auth
         {
             for (int i = 0; ; i++)
             {
-                var World = Peer.Open<WorldLink>(Config.AuthServer.Internal.Port);
+                var World = Peer.Server(Config.AuthServer.Internal.Port);
                 World.Send(1, (byte)W.H1.Authenticate);
                 var Response = World.Receive(1, (byte)A.H1.AuthenticationResponse);
                 bool Accepted;
@@ -311,7 +237,7 @@ namespace Arcane.Tests.Auth
             byte ID;
             using (var Client = LoggedIn())
             using (var World = WorldServer(out ID))
-            using (var Second = Peer.Open<WorldLink>(Config.AuthServer.Internal.Port))
+            using (var Second = Peer.Server(Config.AuthServer.Internal.Port))
             {
                 Assert.Equal(this.World.WorldID, ID);
                 Second.Send(1, (byte)W.H1.Authenticate);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading;
@@ -9,15 +10,15 @@ using Arcane.Engine.Network.Packets;
 using Arcane.Engine.Network.Sessions;
 using Xunit;
 
-namespace Arcane.Tests.World
+namespace Arcane.Tests
 {
     /// <summary>
     /// The other end of one of the servers' connections, through the engine's internal session
-    /// (framing, AES both ways) and parser: the login server's end of a world's internal connection,
-    /// or a game client, which instead XORs what it sends, lined up with the Position the server
-    /// sends first.
+    /// (framing, AES both ways) and parser: a world server on the login server's internal listener,
+    /// the login server's end of a world's internal connection, or a game client, which instead XORs
+    /// what it sends, lined up with the Position the server sends first.
     /// </summary>
-    public sealed class Peer : InternalSession<Peer>
+    public sealed class Peer : InternalSession<Peer>, IDisposable
     {
         private readonly BlockingCollection<ArcanePacket> Packets = new BlockingCollection<ArcanePacket>();
 
@@ -37,6 +38,14 @@ namespace Arcane.Tests.World
             ushort Position = Peer.Begin().Next(PacketList.XorOperations, XorOperations.SetTablePosition).UInt16();
             Peer.PacketCrypto = new XORCrypto { Position = Position, UseEncryption = true };
             return Peer;
+        }
+
+        public static Peer Server(ushort Port)
+        {
+            TestEngine.Instance.ToString();
+            Peer Peer;
+            Assert.True(RemoteManager.Connect<Peer, ArcanePacketParser>(IPAddress.Loopback, Port, out Peer), "Can't connect to port " + Port + ".");
+            return Peer.Begin();
         }
 
         public static Peer Internal(TcpListener Listener)
@@ -62,20 +71,42 @@ namespace Arcane.Tests.World
             throw new TimeoutException(string.Format("No packet {0}/{1} received.", Header, Type));
         }
 
-        public void Send(byte Header, byte Type, Action<ArcanePacket> Write)
+        /// <summary>
+        /// The next packet, which must have this opcode.
+        /// </summary>
+        public ArcanePacket Receive(byte Header, byte Type, int TimeoutMS = 10000)
+        {
+            ArcanePacket Packet;
+            Assert.True(this.Packets.TryTake(out Packet, TimeoutMS), "Nothing received.");
+            Assert.Equal(ArcanePacket.GetOpCode(Header, Type), Packet.OpCode);
+            return Packet;
+        }
+
+        public void Send(byte Header, byte Type, Action<ArcanePacket> Write = null)
         {
             using (var Packet = new ArcanePacket(Header, Type))
             {
-                Write(Packet);
+                if (Write != null)
+                    Write(Packet);
                 this.Send(Packet);
             }
         }
 
         public bool WaitClosed(int TimeoutMS = 10000)
         {
-            for (int i = 0; i < TimeoutMS / 50 && this.IsOpened; i++)
+            return Wait(() => !this.IsOpened, TimeoutMS);
+        }
+
+        public static bool Wait(Func<bool> Condition, int TimeoutMS = 10000)
+        {
+            var Watch = Stopwatch.StartNew();
+            while (!Condition())
+            {
+                if (Watch.ElapsedMilliseconds > TimeoutMS)
+                    return false;
                 Thread.Sleep(50);
-            return !this.IsOpened;
+            }
+            return true;
         }
     }
     /// <summary>
