@@ -210,9 +210,9 @@ namespace Arcane.World
 			lock (ThreadLocker)
 			{
 				// Integer counts are cast to Double so the division keeps its fraction. Example:
-				// 40 of 120 connections gives 33.33..., just over 33.3, so Busy; 80 of 120 gives
-				// 66.66..., just over 66.6, so Full. A MaxConnections of zero gives Infinity or
-				// NaN; NaN fails both tests and ends as Full.
+				// 40 of 120 connections gives 33.33..., just over 33.3, so Medium; 80 of 120 gives
+				// 66.66..., just over 66.6, so High. A MaxConnections of zero gives Infinity or
+				// NaN; NaN fails both tests and ends as High.
 				Double Percentage = (Double)GameClientManager.Instance.ConnectedClients / Instance.Config.Game.MaxConnections * 100;
 
 				WorldStatus CurrentStatus;

@@ -221,6 +221,12 @@ namespace Arcane.Tests.Auth
                 AnswerTransfer(World, true);
                 AssertWorldServerIP(Client, WorldStatus.Low, this.World, AccountID);
 
+                World.Send(1, (byte)W.H1.UpdateWorldStatus, p => p.WriteByte((byte)WorldStatus.Medium));
+                AwaitListed(Client, WorldStatus.Medium);
+                Client.Send(3, (byte)C.WorldSelect, p => p.WriteByte(ID));
+                AnswerTransfer(World, true);
+                AssertWorldServerIP(Client, WorldStatus.Medium, this.World, AccountID);
+
                 Client.Send(3, (byte)C.WorldSelect, p => p.WriteByte(ID));
                 AnswerTransfer(World, false);
                 AssertConnectError(Client);

@@ -108,6 +108,7 @@ namespace Arcane.Auth.Game.Worlds
             switch (World.Status)
             {
                 case WorldStatus.Low:
+                case WorldStatus.Medium:
                 case WorldStatus.High:
                     {
                         if (!WorldTransferManager.GenerateTransfer(Client, World as World))
