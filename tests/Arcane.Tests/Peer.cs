@@ -92,6 +92,22 @@ namespace Arcane.Tests
             }
         }
 
+        /// <summary>
+        /// Sends these packets in one write, so the server parses them from one read.
+        /// </summary>
+        public void SendTogether(params ArcanePacket[] Packets)
+        {
+            var Data = new System.Collections.Generic.List<byte>();
+            foreach (var Packet in Packets)
+            {
+                byte[] Bytes = Packet.ToArray();
+                this.PacketCrypto.Encrypt(ref Bytes, 0, Bytes.Length);
+                this.PrepareBytesToSend(ref Bytes);
+                Data.AddRange(Bytes);
+            }
+            this.RemoteSocket.Send(Data.ToArray());
+        }
+
         public bool WaitClosed(int TimeoutMS = 10000)
         {
             return Wait(() => !this.IsOpened, TimeoutMS);

@@ -84,6 +84,12 @@ namespace Arcane.Tests
             return false;
         }
 
+        /// <summary>The number of threads the server's process runs now.</summary>
+        public int Threads
+        {
+            get { return System.IO.Directory.GetDirectories("/proc/" + this.Process.Id + "/task").Length; }
+        }
+
         public bool WaitForExit(int TimeoutMS)
         {
             return this.Process.WaitForExit(TimeoutMS);

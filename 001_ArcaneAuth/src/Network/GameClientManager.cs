@@ -70,7 +70,10 @@ namespace Arcane.Auth.Network
             Client.Session.SendXorPosition();
         }
 
-        protected override void ClearClient(GameClient Client) { }
+        protected override void ClearClient(GameClient Client)
+        {
+            PacketManager.RevokeClient(Client);
+        }
 
         #endregion
     }

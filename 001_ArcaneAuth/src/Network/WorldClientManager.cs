@@ -67,7 +67,10 @@ namespace Arcane.Auth.Network
             Client.Session.Start();
         }
 
-        protected override void ClearClient(WorldClient Client) { }
+        protected override void ClearClient(WorldClient Client)
+        {
+            PacketManager.RevokeClient(Client);
+        }
 
         #endregion
     }

@@ -61,6 +61,7 @@ namespace Arcane.World.Network
 
         protected override void ClearClient(GameClient Client)
         {
+            PacketManager.RevokeClient(Client);
             AvailableObjectIDs.Enqueue(Client.ObjectID);
         }
     }

@@ -37,11 +37,13 @@ namespace Arcane.Tests.Auth
     public class AuthServerTests : IClassFixture<AuthFixture>
     {
         private readonly ServerConfig Config;
+        private readonly ServerHost Host;
         private WorldConfig World { get { return Config.Worlds[0]; } }
 
         public AuthServerTests(AuthFixture Fixture)
         {
             this.Config = Fixture.Config;
+            this.Host = Fixture.Host;
         }
 
         private Peer Client(bool Version = true)
@@ -165,6 +167,28 @@ namespace Arcane.Tests.Auth
                 Client.Send(3, (byte)C.FileHash);
                 Assert.True(Client.WaitClosed());
             }
+        }
+
+        [Fact]
+        public void RefusedPacketWithAnotherQueuedClosesOnlyThatClient()
+        {
+            using (var Client = this.Client(false))
+            using (var FileHash = new ArcanePacket(3, (byte)C.FileHash))
+            using (var Version = new ArcanePacket(3, (byte)C.Version))
+            {
+                Client.SendTogether(FileHash, Version);
+                Assert.True(Client.WaitClosed());
+            }
+            this.Client().Dispose();
+        }
+
+        [Fact]
+        public void ClientsThatLeaveFreeTheirPacketThreads()
+        {
+            int Before = Host.Threads;
+            for (int i = 0; i < 300; i++)
+                Peer.Client(Config.AuthServer.Game.Port).Dispose();
+            Assert.True(Peer.Wait(() => Host.Threads <= Before + 3, 30000), Before + " threads before, " + Host.Threads + " after.");
         }
 
         [Fact]

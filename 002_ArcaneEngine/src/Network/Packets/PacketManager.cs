@@ -142,7 +142,8 @@ namespace Arcane.Engine.Network.Packets
                             this.FullThreads.Remove(Thread);
 
                             // Waits until the queue drains, or the engine stops, before disposing,
-                            // so packets already queued are still handled.
+                            // so packets already queued are still handled. A handler revoking its
+                            // own client runs on the thread's worker, which does not wait for itself.
                             Thread.WaitForPacketsFinished();
 
                             Thread.Dispose();
@@ -169,6 +170,7 @@ namespace Arcane.Engine.Network.Packets
         private ConcurrentQueue<Pair<iClient, iPacket>> ToManage;
         private ConcurrentDictionary<string, MethodInfo> PacketHandlers;
         private int IsDisposedInt;
+        private Thread Worker;
 
         public bool IsFull
         {
@@ -201,7 +203,8 @@ namespace Arcane.Engine.Network.Packets
             this.ToManage               = new ConcurrentQueue<Pair<iClient, iPacket>>();
 
             // The worker is a foreground thread. It exits only on dispose or engine shutdown.
-            new Thread(Work).Start();
+            this.Worker                 = new Thread(Work);
+            this.Worker.Start();
         }
         public void Dispose()
         {
@@ -244,7 +247,7 @@ namespace Arcane.Engine.Network.Packets
         
         public void WaitForPacketsFinished()
         {
-            while (this.ToManage.Count > 0 && GameEngine.InternalInstance.IsRunning)
+            while (this.ToManage.Count > 0 && GameEngine.InternalInstance.IsRunning && Thread.CurrentThread != this.Worker)
                 Thread.Sleep(1);
         }
         private void Work()
