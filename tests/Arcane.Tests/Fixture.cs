@@ -21,7 +21,7 @@ namespace Arcane.Tests
     public sealed class TestEngine : GameEngine
     {
         public static readonly string Root = FindRoot();
-        public static readonly string ServicesFile = Path.Combine(Path.GetTempPath(), "arcane-tests-services.txt");
+        public static readonly string ServicesFile = Path.Combine(Path.GetTempPath(), "arcane-tests-services-" + System.Diagnostics.Process.GetCurrentProcess().Id + ".txt");
         public static SqlServerStub Sql { get; private set; }
 
         private static readonly Lazy<TestEngine> Lazy = new Lazy<TestEngine>(Create);
