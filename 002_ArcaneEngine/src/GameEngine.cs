@@ -218,9 +218,9 @@ namespace Arcane.Engine
             }
 
             TimeSpan ts = DateTime.Now - ms;
-            // Seconds and Milliseconds are components, not totals, so minutes are dropped. For
-            // example, 1.25 s logs "1secs. and 250ms.".
-            EngineLog.Write(EngineLogType.Startup, "Data loaded in {0}{1}ms.{2}", ts.Seconds > 0 ? ts.Seconds + "secs. and " : "", ts.Milliseconds, Environment.NewLine);
+            // Whole seconds are counted over the total, so minutes are not dropped. For example,
+            // 61.25 s logs "61secs. and 250ms.".
+            EngineLog.Write(EngineLogType.Startup, "Data loaded in {0}{1}ms.{2}", ts.TotalSeconds >= 1 ? (int)ts.TotalSeconds + "secs. and " : "", ts.Milliseconds, Environment.NewLine);
 
             //mainstartup (full)
             EngineLog.Write(EngineLogType.Startup, "Performing full start...{0}", Environment.NewLine);
@@ -249,9 +249,11 @@ namespace Arcane.Engine
             // Set before the event fires, so handlers see IsStartupComplete as true. Handlers run
             // on the startup thread.
             this.IsStartupComplete = true;
-            if (this._OnStartupComplete != null)
+            // Read once, so a handler removed meanwhile cannot leave a null to invoke.
+            EventHandler OnStartupComplete = this._OnStartupComplete;
+            if (OnStartupComplete != null)
             {
-                this._OnStartupComplete.Invoke(this, EventArgs.Empty);
+                OnStartupComplete.Invoke(this, EventArgs.Empty);
             }
         }
 

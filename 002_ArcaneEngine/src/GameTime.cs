@@ -137,10 +137,9 @@ public class GameTime
     /// </summary>
     public static bool operator ==(GameTime v1, GameTime v2)
     {
-        // Returns false whenever either side is null, including when both are null. So null !=
-        // null is true.
+        // A null side is equal only to another null.
         if (((object)v1 == null) || ((object)v2 == null))
-            return false;
+            return ((object)v1 == (object)v2);
         return ((((v1.Time == v2.Time) && (v1.Elapsed == v2.Elapsed)) && (v1.TotalElapsed == v2.TotalElapsed)));
     }
     /// <summary>

@@ -66,7 +66,7 @@ namespace Arcane.Engine.IO
                 i++;
             }
 
-            return Encoding.UTF8.GetString(_data, 0, i);
+            return this.Encoding.GetString(_data, 0, i);
         }
         public bool ReadByte(out byte Value)
         {
@@ -184,7 +184,7 @@ namespace Arcane.Engine.IO
             byte[] _data;
             if (!ReadBytes(Length, out _data)) return false;
 
-            Value = Encoding.ASCII.GetString(_data);
+            Value = this.Encoding.GetString(_data);
             return true;
         }
         public bool ReadDateTime(out DateTime Value)

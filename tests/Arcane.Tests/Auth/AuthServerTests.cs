@@ -60,7 +60,7 @@ namespace Arcane.Tests.Auth
         private Peer LoggedIn()
         {
             var Client = this.Client();
-            Client.Send(3, (byte)C.Login, p => p.WriteString("tester", 32));
+            Client.Send(3, (byte)C.Login, p => { p.WriteString("tester", 32); p.WriteString("tester", 32); });
             Client.Receive(3, (byte)S.WorldlistNew);
             return Client;
         }
@@ -197,20 +197,21 @@ namespace Arcane.Tests.Auth
             DateTime Before = Account("tester").LastLogin;
             using (var Client = this.Client())
             {
-                Client.Send(3, (byte)C.Login, p => p.WriteString("tester", 32));
+                Client.Send(3, (byte)C.Login, p => { p.WriteString("tester", 32); p.WriteString("tester", 32); });
                 ListedStatus(Client, S.WorldlistNew);
 
                 var After = Account("tester");
                 Assert.True(After.IsOnline && After.LastLogin > Before);
                 Assert.Equal("127.0.0.1", After.LastIP);
             }
-            using (var Unknown = this.Client())
-            {
-                Unknown.Send(3, (byte)C.Login, p => p.WriteString("nobody", 32));
-                // Not logged in, so asking for the world list ends the connection.
-                Unknown.Send(3, (byte)C.WorldReRequest);
-                Assert.True(Unknown.WaitClosed());
-            }
+            foreach (var Name in new[] { "nobody", "tester" })
+                using (var Refused = this.Client())
+                {
+                    Refused.Send(3, (byte)C.Login, p => { p.WriteString(Name, 32); p.WriteString("wrong", 32); });
+                    // Not logged in, so asking for the world list ends the connection.
+                    Refused.Send(3, (byte)C.WorldReRequest);
+                    Assert.True(Refused.WaitClosed());
+                }
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Data.SqlClient;
 using Arcane.Engine.Data.Characters;
+using Arcane.Engine.Data.Maps;
 using Arcane.Engine.Game.Accounts;
 using Arcane.Engine.Game.Characters;
 using Arcane.World.Game.Characters;
@@ -11,7 +12,7 @@ using Xunit;
 namespace Arcane.Tests.Database
 {
     /// <summary>
-    /// The engine's account and character code against the SQL Server stand-in.
+    /// The engine's account and character code against the SQL Server stand-in, and the world's maps they use.
     /// </summary>
     [Collection("Engine")]
     public class DatabaseTests
@@ -139,6 +140,37 @@ namespace Arcane.Tests.Database
             Assert.True(Client.Characters.Refresh());
             Assert.Equal(2, Client.Characters.Count);
             Assert.All(new[] { Client.Characters[0], Client.Characters[1] }, c => Assert.Equal(Tester.ID, c.Account.ID));
+        }
+
+        [Fact]
+        public void CollectionRefreshedAgainHoldsACharacterUnderItsNewSlotOnly()
+        {
+            CharacterCreationError Error;
+            iAccount Account = NewAccount("frank");
+            Character Frank = Create(Account, "Frank", 0, 1, out Error);
+            var Client = new GameClient(new GameSession()) { Account = Account };
+            Assert.True(Client.Characters.Refresh());
+            Frank.Slot = 2;
+            Assert.True(Client.Characters.Refresh());
+            Character Found;
+            Assert.True(Client.Characters.GetCharacterBySlot(2, out Found));
+            Assert.False(Client.Characters.GetCharacterBySlot(0, out Found));
+            Assert.Equal(1, Client.Characters.Count);
+        }
+
+        [Fact]
+        public void StoppedMapLeavesItsTablesAndStartsAgain()
+        {
+            FieldInfo Field = null;
+            for (int i = 0; Field == null || Field.MapInfo.IsKingdomMap; i++)
+                Field = MapDataProvider.FieldInfos[i];
+            Map Started, Found;
+            Assert.True(MapManager.GetNormalMapByID(Field.MapInfo.ID, out Started));
+            Assert.True(MapManager.StopMap(Started, false));
+            Assert.False(MapManager.GetNormalMapByIndex(Field.MapInfo.Index, out Found));
+            Assert.True(MapManager.StartMap(Field, out Found, false));
+            Assert.True(MapManager.GetNormalMapByID(Field.MapInfo.ID, out Started));
+            Assert.Same(Found, Started);
         }
     }
 }

@@ -24,6 +24,11 @@ namespace Arcane.Tests.Engine
         public TestClient(iSession Session) : base(Session) { }
     }
 
+    public sealed class TypedTestClient : ClientBase<TypedTestClient, XorTestSession>
+    {
+        public TypedTestClient(XorTestSession Session) : base(Session) { }
+    }
+
     /// <summary>
     /// Packets through a real loopback socket: the engine session reads, decrypts and cuts them, and
     /// PacketManager hands them to the handler its key picks.
@@ -55,7 +60,7 @@ namespace Arcane.Tests.Engine
             Manager = Manager ?? new PacketManager(typeof(TestHandler).Name);
         }
 
-        private static Socket Connect<pSessionType>(out pSessionType Session) where pSessionType : SessionBase, iSession, new()
+        private static Socket Connect<pSessionType>(out pSessionType Session, bool Handled = true) where pSessionType : SessionBase, iSession, new()
         {
             var Listener = new TcpListener(IPAddress.Loopback, 0);
             Listener.Start();
@@ -63,6 +68,8 @@ namespace Arcane.Tests.Engine
             Socket Remote = Listener.AcceptSocket();
             Listener.Stop();
             Remote.ReceiveTimeout = 5000;
+            if (!Handled)
+                return Remote;
             Manager.HandleClient(new TestClient(Session));
             Session.Start();
             return Remote;
@@ -159,6 +166,23 @@ namespace Arcane.Tests.Engine
                     Assert.True(Packet.ReadUInt32(out Number));
                     Assert.Equal(42u, Number);
                 }
+            }
+        }
+
+        [Fact]
+        public void DisposingATypedClientRunsEveryHandlerAndClosesItsSession()
+        {
+            XorTestSession Session;
+            using (Socket Remote = Connect(out Session, false))
+            {
+                var Raised = new System.Collections.Generic.List<string>();
+                var Client = new TypedTestClient(Session);
+                Client.OnDispose += (s, e) => Raised.Add("typed dispose");
+                ((ClientBase)Client).OnDispose += (s, e) => Raised.Add("dispose");
+                ((iSession)Session).OnClose += (s, e) => Raised.Add("close");
+                Client.Dispose();
+                Assert.Equal(new[] { "typed dispose", "dispose", "close" }, Raised);
+                Assert.False(Session.IsOpened);
             }
         }
     }

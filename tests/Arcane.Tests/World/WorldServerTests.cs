@@ -296,7 +296,7 @@ namespace Arcane.Tests.World
                     p.WriteUInt16(VersionManager.ClientVersion);
                 });
                 Login.Next(3, (byte)AuthCode.Server.H3.VersionAllowed);
-                Login.Send(3, (byte)AuthCode.Client.H3.Login, p => p.WriteString("tester", 32));
+                Login.Send(3, (byte)AuthCode.Client.H3.Login, p => { p.WriteString("tester", 32); p.WriteString("tester", 32); });
                 Login.Next(3, (byte)AuthCode.Server.H3.WorldlistNew);
                 Login.Send(3, (byte)AuthCode.Client.H3.WorldSelect, p => p.WriteByte(Config.WorldID));
                 var Address = Login.Next(3, (byte)AuthCode.Server.H3.WorldServerIP);

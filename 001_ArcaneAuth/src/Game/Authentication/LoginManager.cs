@@ -20,18 +20,18 @@ namespace Arcane.Auth.Game.Authentication
         [GamePacketHandler(GameOpCode.Client.H3.Login)]
         public static void On_GameClient_Login(GameClient Client, iPacket Packet)
         {
-            String Nickname;
+            String Nickname, Password;
 
-            if (!Client.IsAuthenticated || !Packet.ReadString(out Nickname, 32))
+            if (!Client.IsAuthenticated || !Packet.ReadString(out Nickname, 32) || !Packet.ReadString(out Password, 32))
             {
                 Client.Dispose();
                 return;
             }
 
-            //  The account is looked up by the nickname the client sent.
+            //  The account is looked up by the nickname the client sent, and its password must match.
             iAccount Account;
-            if (!AccountManager.GetAccountByName(Nickname, out Account))
-                throw new InvalidOperationException(String.Format("Can't find account '{0}'.", Nickname));
+            if (!AccountManager.GetAccountByName(Nickname, out Account) || Account.Password != Password)
+                throw new InvalidOperationException(String.Format("Wrong name or password for account '{0}'.", Nickname));
 
             Account.IsOnline = true;
             Account.LastLogin = AuthEngine.Instance.CurrentTime.Time;

@@ -31,7 +31,10 @@ namespace Arcane.Auth.Game.Transfers
             try
             {
                 WorldTransfer PreviousTransfer;
-                TransfersByAccountID.TryRemove(Client.Account.ID, out PreviousTransfer);
+                //  A pending transfer for the account is replaced, and leaves the expire manager so that
+                //  its expiry cannot remove the new one.
+                if (TransfersByAccountID.TryRemove(Client.Account.ID, out PreviousTransfer))
+                    TransferManager.RemoveObject(PreviousTransfer);
 
                 WorldTransfer Transfer = new WorldTransfer(Client, World);
                 if (TransfersByAccountID.TryAdd(Client.Account.ID, Transfer))

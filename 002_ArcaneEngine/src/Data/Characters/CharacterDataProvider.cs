@@ -454,6 +454,7 @@ namespace Arcane.Engine.Data.Characters {
         }
 
         public ClassParam(AdvDataTableReader reader) {
+            Level = reader.GetByte("Level");
             Str = reader.GetUInt32("Strength");
             End = reader.GetUInt32("Constitution");
             Dex = reader.GetUInt32("Dexterity");

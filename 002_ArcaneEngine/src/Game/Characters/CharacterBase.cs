@@ -31,6 +31,9 @@ namespace Arcane.Engine.Game.Characters
             }
             remove
             {
+                // A disposed character drops every handler and its lock, so there is nothing to remove.
+                if(IsDisposed)
+                    return;
                 lock(ThreadLocker)
                     OnNameChangedHandlers.Remove(value);
             }
@@ -47,6 +50,8 @@ namespace Arcane.Engine.Game.Characters
             }
             remove
             {
+                if(IsDisposed)
+                    return;
                 lock(ThreadLocker)
                     OnDisposeHandlers.Remove(value);
             }

@@ -100,6 +100,8 @@ namespace Arcane.Engine.Game.Characters
                 CharactersByID = null;
                 CharactersByName.Clear();
                 CharactersByName = null;
+                CharactersBySlot.Clear();
+                CharactersBySlot = null;
             }
         }
 
@@ -129,6 +131,17 @@ namespace Arcane.Engine.Game.Characters
                 {
                     // Takes the connection by ref, so SQLCon may be replaced before use.
                     DatabaseManager.CheckConnection(DatabaseType.Game, ref SQLCon);
+
+                    // The characters known so far are dropped, so a refresh holds only what the
+                    // database holds now, under each character's current name and slot.
+                    foreach (var Known in CharactersByID.Values)
+                    {
+                        Known.OnNameChanged -= On_Character_NameChanged;
+                        CharacterList.Remove(Known);
+                    }
+                    CharactersByID.Clear();
+                    CharactersByName.Clear();
+                    CharactersBySlot.Clear();
 
                     using (SqlCommand Command = SQLCon.CreateCommand())
                     {

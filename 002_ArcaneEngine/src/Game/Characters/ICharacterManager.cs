@@ -139,6 +139,8 @@ namespace Arcane.Engine.Game.Characters
 		{
 			// Make sure only one primary instance exists.
 			if (InternalInstance != null) throw new InvalidOperationException("Can only load one instance of this class.");
+			// The lock is made first, so the instance is never published without it.
+			ThreadLocker = new object();
 			// Set before the remaining fields are built, so a constructor that throws below still
 			// blocks any second instance.
 			InternalInstance = this;
@@ -151,9 +153,6 @@ namespace Arcane.Engine.Game.Characters
 			// Opens a live connection at construction. DatabaseManager.Initialize must already
 			// have filled the connection strings, or the lookup throws.
 			_SQLCon = DatabaseManager.GetConnection(DatabaseType.Game);
-			// ThreadLocker is only assigned here, so members that lock on it must not be reached
-			// during the steps above.
-			ThreadLocker = new object();
 		}
 		
 		#endregion

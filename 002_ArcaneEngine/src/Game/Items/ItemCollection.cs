@@ -150,18 +150,21 @@ namespace Arcane.Engine.Game.Items
         protected virtual void InvokeOnItemAdded(iItem Item)
         {
             // No event args are allocated when nobody is subscribed.
-            if (this._OnItemAdded != null)
+            // Read once, so a handler detached meanwhile cannot leave a null to invoke.
+            EventHandler<ItemEventArgs> Handler = this._OnItemAdded;
+            if (Handler != null)
             {
                 ItemEventArgs E = new ItemEventArgs(Item);
-                this._OnItemAdded(this, E);
+                Handler(this, E);
             }
         }
         protected virtual void InvokeOnItemRemoved(iItem Item)
         {
-            if (this._OnItemRemoved != null)
+            EventHandler<ItemEventArgs> Handler = this._OnItemRemoved;
+            if (Handler != null)
             {
                 ItemEventArgs E = new ItemEventArgs(Item);
-                this._OnItemRemoved(this, E);
+                Handler(this, E);
             }
         }
     }
@@ -258,19 +261,21 @@ namespace Arcane.Engine.Game.Items
         /// </summary>
         protected sealed override void InvokeOnItemAdded(iItem Item)
         {
-            if (this._OnItemAdded != null)
+            EventHandler<ItemEventArgs<pItemType>> Handler = this._OnItemAdded;
+            if (Handler != null)
             {
                 ItemEventArgs<pItemType> E = new ItemEventArgs<pItemType>((pItemType)Item);
-                this._OnItemAdded(this, E);
+                Handler(this, E);
             }
             base.InvokeOnItemAdded(Item);
         }
         protected sealed override void InvokeOnItemRemoved(iItem Item)
         {
-            if (this._OnItemRemoved != null)
+            EventHandler<ItemEventArgs<pItemType>> Handler = this._OnItemRemoved;
+            if (Handler != null)
             {
                 ItemEventArgs<pItemType> E = new ItemEventArgs<pItemType>((pItemType)Item);
-                this._OnItemRemoved(this, E);
+                Handler(this, E);
             }
             base.InvokeOnItemRemoved(Item);
         }

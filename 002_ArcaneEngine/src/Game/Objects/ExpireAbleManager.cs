@@ -38,8 +38,12 @@ namespace Arcane.Engine.Game.Objects
             // later calls do nothing.
             if (Interlocked.CompareExchange(ref IsDisposedInt, 1, 0) == 0)
             {
-                Objects.Dispose();
-                Objects = null;
+                // Taken like the sweep takes it, so a sweep in progress ends before the objects go.
+                lock (ThreadLocker)
+                {
+                    Objects.Dispose();
+                    Objects = null;
+                }
                 ThreadLocker = null;
             }
         }

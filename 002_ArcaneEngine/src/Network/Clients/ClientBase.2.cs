@@ -70,16 +70,18 @@ namespace Arcane.Engine.Network.Clients
         /// </summary>
         protected sealed override void InvokeOnDispose()
         {
-            // Handlers are invoked once and then dropped, so a second call does nothing and
-            // disposed clients do not keep subscribers alive.
-            if (this._OnDispose != null)
+            // Handlers are taken out in one step and invoked once, so a second call does nothing
+            // and disposed clients do not keep subscribers alive. The untyped handlers of the base
+            // class run after them.
+            System.EventHandler<ClientEventArgs<pClientType>> Handler = System.Threading.Interlocked.Exchange(ref this._OnDispose, null);
+            if (Handler != null)
             {
                 // The cast yields null if the deriving class passes a type other than itself as
                 // pClientType.
                 ClientEventArgs<pClientType> e = new ClientEventArgs<pClientType>(this as pClientType);
-                this._OnDispose(this, e);
-                this._OnDispose = null;
+                Handler(this, e);
             }
+            base.InvokeOnDispose();
         }
 
         /// <summary>

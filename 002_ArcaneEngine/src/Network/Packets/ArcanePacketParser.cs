@@ -138,7 +138,11 @@ namespace Arcane.Engine.Network.Packets
                         {
                             Packet          = new ArcanePacket(this.PacketBuffer);
                             eventArgs       = new PacketEventArgs(Packet);
-                            this.OnPacketReceived(this, eventArgs);
+                            // Read again under the lock: the last handler may have been detached
+                            // after the check above.
+                            EventHandler<PacketEventArgs> Handler = this.OnPacketReceived;
+                            if (Handler != null)
+                                Handler(this, eventArgs);
                         }
                     }
                     // Resetting here lets the loop start on the next packet's prefix within the

@@ -50,6 +50,7 @@ namespace Arcane.Engine.Network.Sessions
         private int ReadBufferSize;
 
         private ConcurrentQueue<byte[]> SendBuffer;
+        private int SendOffset;
         private int IsSending;
         
         protected SessionBase()
@@ -62,6 +63,9 @@ namespace Arcane.Engine.Network.Sessions
             // again through the finalizer.
             if (Interlocked.CompareExchange(ref this.IsDisposedInt, 1, 0) == 0)
             {
+                // An open session is closed first, so OnClose fires and IsOpened turns false
+                // before the socket and queue are dropped.
+                Close();
                 InvokeOnDispose();
                 DisposeInternal();
 
@@ -174,10 +178,11 @@ namespace Arcane.Engine.Network.Sessions
                 Args.SetBuffer(this.ReadBuffer, ReadOffset, ReadBufferSize);
 
                 // ReceiveAsync returns false when it completed synchronously; no Completed event
-                // fires then, so the callback is called directly.
+                // fires then, so the callback is queued to the thread pool. Calling it directly
+                // would nest a call for each receive that completes at once.
                 if(!RemoteSocket.ReceiveAsync(Args))
                 {
-                    FinishReceive(this, Args);
+                    ThreadPool.QueueUserWorkItem(State => FinishReceive(this, Args));
                 }
             }
             catch (Exception e)
@@ -189,7 +194,10 @@ namespace Arcane.Engine.Network.Sessions
         private void FinishReceive(object sender, SocketAsyncEventArgs args)
         {
             if (!IsOpened)
+            {
+                args.Dispose();
                 return;
+            }
 
             try
             {
@@ -273,18 +281,24 @@ namespace Arcane.Engine.Network.Sessions
                 {
                     SocketAsyncEventArgs Args   = new SocketAsyncEventArgs();
                     Args.Completed             += FinishSend;
-                    Args.SetBuffer(Data, 0, Data.Length);
+                    // A partly sent item goes on from the first byte not yet sent.
+                    Args.SetBuffer(Data, this.SendOffset, Data.Length - this.SendOffset);
 
+                    // As with receives, a synchronous completion is handed to the thread pool.
                     if (!RemoteSocket.SendAsync(Args))
                     {
-                        FinishSend(this, Args);
+                        ThreadPool.QueueUserWorkItem(State => FinishSend(this, Args));
                     }
                 }
                 else
                 {
-                    // Clearing the flag after finding the queue empty leaves a short window where
-                    // a packet enqueued just before this point has no sender until the next Send.
+                    // A packet enqueued after the empty queue was seen but before the flag was
+                    // cleared found the flag set, so the queue is looked at once more.
                     Interlocked.Exchange(ref this.IsSending, 0);
+                    if (!this.SendBuffer.IsEmpty && Interlocked.CompareExchange(ref this.IsSending, 1, 0) == 0)
+                    {
+                        BeginSend();
+                    }
                 }
             }
             catch (Exception e)
@@ -296,7 +310,10 @@ namespace Arcane.Engine.Network.Sessions
         private void FinishSend(object sender, SocketAsyncEventArgs args)
         {
             if (!IsOpened)
+            {
+                args.Dispose();
                 return;
+            }
 
             try
             {
@@ -309,10 +326,11 @@ namespace Arcane.Engine.Network.Sessions
                 byte[] Data;
                 if (this.SendBuffer.TryPeek(out Data))
                 {
-                    // A partial send leaves the item queued, so the next BeginSend sends it again
-                    // from byte 0.
-                    if (BytesSent >= Data.Length)
+                    // A partial send leaves the item queued, and the next BeginSend sends the rest.
+                    this.SendOffset        += BytesSent;
+                    if (this.SendOffset >= Data.Length)
                     {
+                        this.SendOffset     = 0;
                         this.SendBuffer.TryDequeue(out Data);
                     }
                 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using Arcane.Engine.Data.Maps;
 using Arcane.Engine.Game.Maps;
 
@@ -84,12 +85,13 @@ namespace Arcane.World.Game.Maps
 
                 Map = new Map(InstanceID, FieldInfo);
 
-                // If the map ID or index is already registered, this returns false but leaves the
-                // instance ID taken and the map in MapsByInstanceID.
+                // If the map ID or index is already registered, the map is stopped again, which
+                // gives its instance ID back and takes it out of the tables it got into.
                 if (! (MapsByInstanceID.TryAdd(InstanceID, Map)         &&
                        NormalMapsByID.TryAdd(FieldInfo.MapInfo.ID,      Map) &&
                        NormalMapsByIndex.TryAdd(FieldInfo.MapInfo.Index, Map)))
                 {
+                    StopMap(Map, false);
                     return false;
                 }
 
@@ -106,9 +108,12 @@ namespace Arcane.World.Game.Maps
         {
             try
             {
-                // Only the instance table is cleared; the normal-map tables keep the map.
                 if (! MapsByInstanceID.TryRemove(Map.InstanceID, out Map))
                     return false;
+
+                // The normal-map tables drop only this map, not another one under the same ID or index.
+                ((ICollection<KeyValuePair<ushort, Map>>)NormalMapsByID).Remove(new KeyValuePair<ushort, Map>(Map.FieldInfo.MapInfo.ID, Map));
+                ((ICollection<KeyValuePair<string, Map>>)NormalMapsByIndex).Remove(new KeyValuePair<string, Map>(Map.FieldInfo.MapInfo.Index, Map));
 
                 // The freed instance ID goes to the back of the queue, so it is reused only after
                 // all the others.

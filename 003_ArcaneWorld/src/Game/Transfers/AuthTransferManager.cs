@@ -63,8 +63,10 @@ namespace Arcane.World.Game.Transfers
                 else
                 {
                     AuthTransfer Transfer;
-                    // A newer handover for the same account replaces any pending one.
-                    TransfersByAccountID.TryRemove(ID, out Transfer);
+                    // A newer handover for the same account replaces any pending one, which also
+                    // leaves the expire manager so that its expiry cannot remove the newer one.
+                    if (TransfersByAccountID.TryRemove(ID, out Transfer))
+                        TransferManager.RemoveObject(Transfer);
 
                     Transfer = new AuthTransfer(Account, IP);
                     // Can still fail if another handover for this ID is added between the remove
