@@ -105,6 +105,16 @@ namespace Arcane.Tests.Database
             Assert.True(Characters.GetCharacterByID(Created.ID, out Found, true));
             Assert.Equal("Carol", Found.Name);
             Assert.Equal(2, Found.Class.ID);
+            using (var Con = DatabaseManager.GetConnection(DatabaseType.Game))
+            using (var Command = new SqlCommand("SELECT * FROM Characters WHERE ID = @pID", Con))
+            {
+                Command.Parameters.AddWithValue("@pID", Created.ID);
+                using (var Reader = Command.ExecuteReader())
+                {
+                    Assert.True(Reader.Read());
+                    Assert.Equal(Found.Class.DefaultCharacterInfo.SPStones, Convert.ToUInt16(Reader["SPStones"]));
+                }
+            }
             Assert.True(Characters.GetCharacterByName("Carol", out Found));
             Assert.Equal(Created.ID, Found.ID);
             Assert.Null(Create(Account, "Carol", 1, 1, out Error));
