@@ -14,7 +14,7 @@ internal sealed class EngineLog : FileLog
     /// <summary>
     /// Gets the type name of exceptions, used while logging exceptions.
     /// </summary>
-    protected override string AssertTypeName { get { return EngineLogType.Exceptions.ToString(); } }
+    protected override string ExceptionTypeName { get { return EngineLogType.Exceptions.ToString(); } }
 
     private EngineLog(string Directory)
         :base(Directory)
@@ -54,7 +54,7 @@ public sealed class GameLog : FileLog
     /// <summary>
     /// Gets the type name of exceptions, used while logging exceptions.
     /// </summary>
-    protected override string AssertTypeName { get { return GameLogType.Exceptions.ToString(); } }
+    protected override string ExceptionTypeName { get { return GameLogType.Exceptions.ToString(); } }
 
     private GameLog(string Directory)
         :base(Directory)

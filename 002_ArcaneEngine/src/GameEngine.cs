@@ -39,27 +39,27 @@ namespace Arcane.Engine
                 // Lock-free subscribe: if another thread changes the delegate between the read and
                 // the swap, CompareExchange returns the newer value and the loop retries against
                 // it.
-                EventHandler handler = this._OnStartupComplete;
-                EventHandler handler2;
+                EventHandler Current = this._OnStartupComplete;
+                EventHandler Expected;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler handler3 = (EventHandler)Delegate.Combine(handler2, value);
-                    handler = Interlocked.CompareExchange<EventHandler>(ref this._OnStartupComplete, handler3, handler2);
+                    Expected = Current;
+                    EventHandler Updated = (EventHandler)Delegate.Combine(Expected, value);
+                    Current = Interlocked.CompareExchange<EventHandler>(ref this._OnStartupComplete, Updated, Expected);
                 }
-                while (handler != handler2);
+                while (Current != Expected);
             }
             remove
             {
-                EventHandler handler = this._OnStartupComplete;
-                EventHandler handler2;
+                EventHandler Current = this._OnStartupComplete;
+                EventHandler Expected;
                 do
                 {
-                    handler2 = handler;
-                    EventHandler handler3 = (EventHandler)Delegate.Remove(handler2, value);
-                    handler = Interlocked.CompareExchange<EventHandler>(ref this._OnStartupComplete, handler3, handler2);
+                    Expected = Current;
+                    EventHandler Updated = (EventHandler)Delegate.Remove(Expected, value);
+                    Current = Interlocked.CompareExchange<EventHandler>(ref this._OnStartupComplete, Updated, Expected);
                 }
-                while (handler != handler2);
+                while (Current != Expected);
             }
         }
 
@@ -120,13 +120,13 @@ namespace Arcane.Engine
             if (!WinServiceManager.IsServiceInstalled(this.Config.Service.Name))
             {
                 EngineLog.Write(EngineLogType.Startup, "Installing service...");
-                bool b = false;
+                bool Success = false;
                 string Result = "";
                 try
                 {
                     // A false result is turned into an exception so both failure paths share the
                     // catch block.
-                    if (!(b = WinServiceManager.Install(this.Config.Service.Name, this.Config.Service.DisplayName, this.StartExecutable)))
+                    if (!(Success = WinServiceManager.Install(this.Config.Service.Name, this.Config.Service.DisplayName, this.StartExecutable)))
                         throw new InvalidOperationException("Unknown error occured.");
                     else
                         Result = "Service upload success";
@@ -134,7 +134,7 @@ namespace Arcane.Engine
                 }
                 catch (Exception ex)
                 {
-                    b = false;
+                    Success = false;
                     Result = "Service upload failed." + Environment.NewLine + "Check exception log for more informations.";
                     EngineLog.Write(ex, "Error installing service:");
                 }
@@ -143,7 +143,7 @@ namespace Arcane.Engine
                     // Runs on success and on failure. The process then exits with code 0 in both
                     // cases.
                     EngineLog.Write(EngineLogType.Startup, Result + Environment.NewLine);
-                    MessageBox.Show(Result, "Service upload", MessageBoxButtons.OK, b ? MessageBoxIcon.Asterisk : MessageBoxIcon.Error);
+                    MessageBox.Show(Result, "Service upload", MessageBoxButtons.OK, Success ? MessageBoxIcon.Asterisk : MessageBoxIcon.Error);
                     this.Stop();
                     Environment.Exit(0);
                 }
@@ -196,7 +196,7 @@ namespace Arcane.Engine
 
             //mainstartup (data)
             EngineLog.Write(EngineLogType.Startup, "Loading data...{0}", Environment.NewLine);
-            DateTime ms = DateTime.Now;
+            DateTime LoadStart = DateTime.Now;
             try
             {
                 DataManager.Initialize();
@@ -217,7 +217,7 @@ namespace Arcane.Engine
                 return;
             }
 
-            TimeSpan ts = DateTime.Now - ms;
+            TimeSpan ts = DateTime.Now - LoadStart;
             // Whole seconds are counted over the total, so minutes are not dropped. For example,
             // 61.25 s logs "61secs. and 250ms.".
             EngineLog.Write(EngineLogType.Startup, "Data loaded in {0}{1}ms.{2}", ts.TotalSeconds >= 1 ? (int)ts.TotalSeconds + "secs. and " : "", ts.Milliseconds, Environment.NewLine);

@@ -11,7 +11,7 @@ internal sealed class SocketLog : FileLog
     /// <summary>
     /// Gets the type name of exceptions, used while logging exceptions.
     /// </summary>
-    protected override string AssertTypeName { get { return SocketLogType.Exceptions.ToString(); } }
+    protected override string ExceptionTypeName { get { return SocketLogType.Exceptions.ToString(); } }
 
     private SocketLog(string Directory)
         :base(Directory)

@@ -47,7 +47,7 @@ namespace Arcane.Engine.Data
                 // Both steps run in this order and only together; the second is never called
                 // without the first.
                 CharacterDataProvider.Initialize();
-                CharacterDataProvider.Initialize2();
+                CharacterDataProvider.InitializeDefaultCharacterData();
             }
         }
         #endregion

@@ -35,7 +35,7 @@ namespace Arcane.Engine.IO
         }
         public void Dispose()
         {
-            if (reader != null) reader.Dispose(); ;
+            if (reader != null) reader.Dispose();
             if (Stream != null) Stream.Dispose();
 
             Encoding = null;

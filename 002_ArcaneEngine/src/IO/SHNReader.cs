@@ -62,7 +62,7 @@ namespace Arcane.Engine.IO
                 br.ReadUInt32(out ColCount);
 
                 // Add Columns
-                int colName = 0;
+                int unnamedCount = 0;
 
                 // Each column entry is a 0x30-byte padded name, a 4-byte type code and a 4-byte
                 // length.
@@ -80,7 +80,7 @@ namespace Arcane.Engine.IO
                     // "Undefined 1" and so on, which keeps column names distinct in the DataTable.
                     SHNColumn Column = new SHNColumn()
                     {
-                        ColumnName = Name.Trim().Length < 2 ? "Undefined " + colName++ : Name,
+                        ColumnName = Name.Trim().Length < 2 ? "Undefined " + unnamedCount++ : Name,
                         DataType = GetColumnType(TypeCode),
                         SHNType = TypeCode,
                         SHNLength = length
@@ -89,13 +89,11 @@ namespace Arcane.Engine.IO
                     Table.Columns.Add(Column);
                 }
 
-                uint datacount = DataCount;
-
                 // One buffer is reused for every row; Rows.Add copies the values, so overwriting
                 // it on the next row does not change rows already added.
                 object[] NewRecord = new object[Table.Columns.Count];
 
-                for (uint i = 0; i < datacount; i++)
+                for (uint i = 0; i < DataCount; i++)
                 {
                     ushort totalLength;
                     // Each row starts with a 16-bit total length; only type 0x1a columns use it.
@@ -111,16 +109,16 @@ namespace Arcane.Engine.IO
                             case 0x0c:
                             case 0x10: // Byte
                                 {
-                                    byte type;
-                                    br.ReadByte(out type);
-                                    NewRecord[j] = type;
+                                    byte value;
+                                    br.ReadByte(out value);
+                                    NewRecord[j] = value;
                                     break;
                                 }
                             case 0x02: // 2byte 숫자
                                 {
-                                    ushort type;
-                                    br.ReadUInt16(out type);
-                                    NewRecord[j] = type;
+                                    ushort value;
+                                    br.ReadUInt16(out value);
+                                    NewRecord[j] = value;
                                     break;
                                 }
                             case 0x03:
@@ -128,16 +126,16 @@ namespace Arcane.Engine.IO
                             case 0x12:
                             case 0x1b: // 4Byte 숫자
                                 {
-                                    uint type;
-                                    br.ReadUInt32(out type);
-                                    NewRecord[j] = type;
+                                    uint value;
+                                    br.ReadUInt32(out value);
+                                    NewRecord[j] = value;
                                     break;
                                 }
                             case 0x05: // Float
                                 {
-                                    float type;
-                                    br.ReadFloat(out type);
-                                    NewRecord[j] = type;
+                                    float value;
+                                    br.ReadFloat(out value);
+                                    NewRecord[j] = value;
                                     break;
                                 }
                             case 0x09:
@@ -149,23 +147,23 @@ namespace Arcane.Engine.IO
                             case 0x0d:
                             case 0x15: // Short
                                 {
-                                    short type;
-                                    br.ReadInt16(out type);
-                                    NewRecord[j] = type;
+                                    short value;
+                                    br.ReadInt16(out value);
+                                    NewRecord[j] = value;
                                     break;
                                 }
                             case 0x14:
                                 {
-                                    sbyte type;
-                                    br.ReadSByte(out type);
-                                    NewRecord[j] = type;
+                                    sbyte value;
+                                    br.ReadSByte(out value);
+                                    NewRecord[j] = value;
                                     break;
                                 }
                             case 0x16:
                                 {
-                                    int type;
-                                    br.ReadInt32(out type);
-                                    NewRecord[j] = type;
+                                    int value;
+                                    br.ReadInt32(out value);
+                                    NewRecord[j] = value;
                                     break;
                                 }
                             // Variable-length string: its width is the row's total length minus

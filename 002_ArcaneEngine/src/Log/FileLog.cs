@@ -10,7 +10,7 @@ namespace Arcane.Engine.Log
     {
         private string Directory;
 
-        protected abstract string AssertTypeName { get; }
+        protected abstract string ExceptionTypeName { get; }
 
         protected FileLog(string Directory)
         {
@@ -27,9 +27,9 @@ namespace Arcane.Engine.Log
             }
         }
 
-        public void WriteException(Exception Exception, string Commend, params object[] args)
+        public void WriteException(Exception Exception, string Comment, params object[] args)
         {
-            this.Write(this.AssertTypeName, (args.Length > 0 ? String.Format(Commend, args) : Commend) + Environment.NewLine + Exception);
+            this.Write(this.ExceptionTypeName, (args.Length > 0 ? String.Format(Comment, args) : Comment) + Environment.NewLine + Exception);
         }
     }
 }

@@ -107,7 +107,7 @@ namespace Arcane.Engine.Network
             // = 1,638,400 bytes up front.
             BufferManager = new BufferManager(
                 Config.MaxConnections,
-                16384);//16 KiB
+                BufferManager.DefaultBlockSize);//16 KiB
             BufferManager.Setup();
             BufferManagerOffsets = new ConcurrentDictionary<pSessionType, int>();
 

@@ -25,7 +25,7 @@ namespace Arcane.Engine.Network
             IDManager                       = new IDManager();
             // Pool of 50000 blocks of 16384 bytes each; the size must match the receive length
             // passed to Session.Initialize.
-            BufferManager                   = new BufferManager(50000, 16384);
+            BufferManager                   = new BufferManager(50000, BufferManager.DefaultBlockSize);
             BufferManager.Setup();
 
             BufferIndexes                   = new ConcurrentDictionary<uint, int>();
@@ -69,7 +69,7 @@ namespace Arcane.Engine.Network
                 Session.OnClose                += On_Session_Close;
                 Session.OnDispose              += On_Session_Dispose;
                 PacketParser.Initialize(Session);
-                Session.Initialize(SessionID, Socket, PacketParser, ReadBuffer, ReadOffset, 16384);
+                Session.Initialize(SessionID, Socket, PacketParser, ReadBuffer, ReadOffset, BufferManager.DefaultBlockSize);
 
                 return true;
             }

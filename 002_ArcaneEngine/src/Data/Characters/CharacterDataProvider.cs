@@ -232,7 +232,7 @@ namespace Arcane.Engine.Data.Characters {
         /// Kept apart from Initialize so it can run once the map and item providers are loaded,
         /// since default character data looks entries up in both.
         /// </summary>
-        internal static void Initialize2() {
+        internal static void InitializeDefaultCharacterData() {
             LoadDefaultCharacterData();
         }
         private static void LoadDefaultCharacterData() {
@@ -276,7 +276,7 @@ namespace Arcane.Engine.Data.Characters {
                             MapInfo MapInfo;
                             // A start map that MapDataProvider cannot find drops the line without
                             // a warning, leaving the class's default character info unset. This
-                            // needs map data to be loaded before Initialize2 runs.
+                            // needs map data to be loaded before InitializeDefaultCharacterData runs.
                             if (!MapDataProvider.GetMapInfoByIndex(MapIndex, out MapInfo)) continue;
                             // A later "character" line for the same class replaces the earlier
                             // one, so the last valid line wins.

@@ -47,8 +47,8 @@ namespace Arcane.Engine.Data.Items
 
             for (int i = 0; i < 11; i++)
             {
-                var Data = row.Table.Columns[i + 3];
-                UpgradeData.Add((byte)(i + 1), (short)row[Data]);
+                var Column = row.Table.Columns[i + 3];
+                UpgradeData.Add((byte)(i + 1), (short)row[Column]);
             }
         }
         #endregion

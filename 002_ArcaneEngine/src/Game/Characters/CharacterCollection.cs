@@ -239,9 +239,9 @@ namespace Arcane.Engine.Game.Characters
         /// </summary>
         bool iCharacterCollection.GetCharacterByID(int ID, out iCharacter? Character)
         {
-            Boolean Out = GetCharacterByID(ID, out pCharacterType TempCharacter);
+            Boolean Found = GetCharacterByID(ID, out pCharacterType TempCharacter);
             Character = TempCharacter;
-            return Out;
+            return Found;
         }
         #endregion
 
@@ -256,9 +256,9 @@ namespace Arcane.Engine.Game.Characters
 
         bool iCharacterCollection.GetCharacterByName(string Name, out iCharacter? Character)
         {
-            Boolean Out = GetCharacterByName(Name, out pCharacterType TempCharacter);
+            Boolean Found = GetCharacterByName(Name, out pCharacterType TempCharacter);
             Character = TempCharacter;
-            return Out;
+            return Found;
         }
         #endregion
 
@@ -273,9 +273,9 @@ namespace Arcane.Engine.Game.Characters
 
         bool iCharacterCollection.GetCharacterBySlot(byte Slot, out iCharacter? Character)
         {
-            Boolean Out = GetCharacterBySlot(Slot, out pCharacterType TempCharacter);
+            Boolean Found = GetCharacterBySlot(Slot, out pCharacterType TempCharacter);
             Character = TempCharacter;
-            return Out;
+            return Found;
         }
         #endregion
 

@@ -226,7 +226,7 @@ namespace Arcane.Engine.Game.Characters
 						Command.Parameters.Add(new SqlParameter("@pFace", Face.ID));
 
 						// Set the binary settings to an empty byte[] for the character to fetch.
-						Command.Parameters.Add(new SqlParameter("@pBinarySettings", new byte[1812]));
+						Command.Parameters.Add(new SqlParameter("@pBinarySettings", new byte[CharacterBinarySettings.BinarySettingsLength]));
 
 						// Add output parameter.
 						SqlParameter OutputID = Command.Parameters.Add(new SqlParameter("@pID", System.Data.SqlDbType.Int) { Direction = System.Data.ParameterDirection.Output });

@@ -30,27 +30,27 @@ namespace Arcane.Engine.Network.Clients
             {
                 // Lock-free subscribe: CompareExchange swaps only if no other thread changed the
                 // delegate in between, otherwise the loop retries.
-                System.EventHandler<ClientEventArgs<pClientType>> handler = this._OnDispose;
-                System.EventHandler<ClientEventArgs<pClientType>> handler2;
+                System.EventHandler<ClientEventArgs<pClientType>> Current = this._OnDispose;
+                System.EventHandler<ClientEventArgs<pClientType>> Expected;
                 do
                 {
-                    handler2 = handler;
-                    System.EventHandler<ClientEventArgs<pClientType>> handler3 = (System.EventHandler<ClientEventArgs<pClientType>>)System.Delegate.Combine(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange(ref this._OnDispose, handler3, handler2);
+                    Expected = Current;
+                    System.EventHandler<ClientEventArgs<pClientType>> Updated = (System.EventHandler<ClientEventArgs<pClientType>>)System.Delegate.Combine(Expected, value);
+                    Current = System.Threading.Interlocked.CompareExchange(ref this._OnDispose, Updated, Expected);
                 }
-                while (handler != handler2);
+                while (Current != Expected);
             }
             remove
             {
-                System.EventHandler<ClientEventArgs<pClientType>> handler = this._OnDispose;
-                System.EventHandler<ClientEventArgs<pClientType>> handler2;
+                System.EventHandler<ClientEventArgs<pClientType>> Current = this._OnDispose;
+                System.EventHandler<ClientEventArgs<pClientType>> Expected;
                 do
                 {
-                    handler2 = handler;
-                    System.EventHandler<ClientEventArgs<pClientType>> handler3 = (System.EventHandler<ClientEventArgs<pClientType>>)System.Delegate.Remove(handler2, value);
-                    handler = System.Threading.Interlocked.CompareExchange<System.EventHandler<ClientEventArgs<pClientType>>>(ref this._OnDispose, handler3, handler2);
+                    Expected = Current;
+                    System.EventHandler<ClientEventArgs<pClientType>> Updated = (System.EventHandler<ClientEventArgs<pClientType>>)System.Delegate.Remove(Expected, value);
+                    Current = System.Threading.Interlocked.CompareExchange<System.EventHandler<ClientEventArgs<pClientType>>>(ref this._OnDispose, Updated, Expected);
                 }
-                while (handler != handler2);
+                while (Current != Expected);
             }
         }
 

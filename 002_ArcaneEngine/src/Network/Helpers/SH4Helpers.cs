@@ -18,10 +18,10 @@ namespace Arcane.Engine.Network.Helpers
         {
             // The error's numeric value goes out as one unsigned 16-bit field. The packet is
             // disposed when Send returns.
-            using (ArcanePacket good = new ArcanePacket(4, 2))
+            using (ArcanePacket Packet = new ArcanePacket(4, 2))
             {
-                good.WriteUInt16((ushort)Error);
-                Client.Send(good);
+                Packet.WriteUInt16((ushort)Error);
+                Client.Send(Packet);
             }
         }
     }
