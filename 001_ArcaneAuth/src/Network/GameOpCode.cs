@@ -32,7 +32,7 @@ namespace Arcane.Auth.Network
                 VersionAllowed = 3,
                 FilecheckAllow = 5,
                 Error = 9,
-                WorldistResend = 28,
+                WorldlistResend = 28,
                 WorldlistNew = 10,
                 WorldServerIP = 12
             }

@@ -111,7 +111,7 @@ namespace Arcane.Tests.Auth
         /// <summary>Asks for the list again until the world shows this status.</summary>
         private void AwaitListed(Peer Client, WorldStatus Status)
         {
-            Assert.True(Peer.Wait(() => { Client.Send(3, (byte)C.WorldReRequest); return ListedStatus(Client, S.WorldistResend) == Status; }));
+            Assert.True(Peer.Wait(() => { Client.Send(3, (byte)C.WorldReRequest); return ListedStatus(Client, S.WorldlistResend) == Status; }));
         }
 
         private static void AssertWorldServerIP(Peer Client, WorldStatus Status, WorldConfig World, long AccountID)
@@ -220,7 +220,7 @@ namespace Arcane.Tests.Auth
             using (var Client = LoggedIn())
             {
                 Client.Send(3, (byte)C.WorldReRequest);
-                ListedStatus(Client, S.WorldistResend);
+                ListedStatus(Client, S.WorldlistResend);
             }
         }
 

@@ -1,5 +1,4 @@
 using System;
-using System.CodeDom;
 using Arcane.Auth.Network;
 using Arcane.Engine.Game.Worlds;
 using Arcane.Engine.Network.Clients;

@@ -58,7 +58,7 @@ namespace Arcane.Auth.Game.Worlds
 
         private static void SendWorldList(GameClient Client, Boolean IsReSend)
         {
-            using (GamePacket Response = new GamePacket(IsReSend ? GameOpCode.Server.H3.WorldistResend : GameOpCode.Server.H3.WorldlistNew))
+            using (GamePacket Response = new GamePacket(IsReSend ? GameOpCode.Server.H3.WorldlistResend : GameOpCode.Server.H3.WorldlistNew))
             {
                 Response.WriteByte((Byte)WorldManager.WorldList.Count);
                 for (Int32 i = 0; i < WorldManager.WorldList.Count; i++)
