@@ -29,8 +29,8 @@ namespace Arcane.World.Network
         {
             AvailableObjectIDs = new ConcurrentQueue<ushort>();
             // IDs 0 to 49999, so at most 50000 clients are connected at once.
-            for (ushort number = ushort.MinValue; number < 50000; number++)
-                AvailableObjectIDs.Enqueue(number);
+            for (ushort ID = ushort.MinValue; ID < 50000; ID++)
+                AvailableObjectIDs.Enqueue(ID);
         }
 
         protected override bool CreateClientObject(GameSession Session, out GameClient Client)

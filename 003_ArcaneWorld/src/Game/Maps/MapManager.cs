@@ -24,19 +24,19 @@ namespace Arcane.World.Game.Maps
             // A ushort loop over the full range never ends on its own, because 65535 wraps to 0;
             // the flag stops it the second time 0 is reached, so all 65536 IDs are queued exactly
             // once.
-            bool _0 = false;
-            ushort number;
-            for (number = ushort.MinValue; number <= ushort.MaxValue; number++)
+            bool ZeroSeen = false;
+            ushort ID;
+            for (ID = ushort.MinValue; ID <= ushort.MaxValue; ID++)
             {
-                if (number == 0)
+                if (ID == 0)
                 {
-                    if (_0)
+                    if (ZeroSeen)
                         break;
                     
-                    _0 = true;
+                    ZeroSeen = true;
                 }
                 
-                AvailableInstanceIDs.Enqueue(number);
+                AvailableInstanceIDs.Enqueue(ID);
             }
 
             int Started = 0;
